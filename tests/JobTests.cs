@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test runs in a fresh temporary working folder; menu jobs run through Trend's entry point.
+public class JobTests : IDisposable
+{
+    readonly string start = Environment.CurrentDirectory;
+    readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+    public JobTests()
+    {
+        Directory.CreateDirectory(dir);
+        Environment.CurrentDirectory = dir;
+    }
+
+    public void Dispose()
+    {
+        Environment.CurrentDirectory = start;
+        Directory.Delete(dir, true);
+    }
+
+    static void Write(string path, params string[] lines)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+        File.WriteAllLines(path, lines);
+    }
+
+    static string Run(string answers)
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetIn(new StringReader(answers));
+        Console.SetOut(output);
+        try
+        {
+            typeof(Trend.WordSplit).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
+    }
+
+    static Dictionary<string, double> Read(string path, char split)
+    {
+        Dictionary<string, double> result = new Dictionary<string, double>();
+        foreach (string line in File.ReadAllLines(path))
+        {
+            string[] fields = line.Split(split);
+            result.Add(fields[0], double.Parse(fields[1]));
+        }
+        return result;
+    }
+
+    [Fact]
+    public void MenuF_ScoresKeywordsBySpreadAcrossFiles()
+    {
+        Write("ProPro/a.txt", "get\t10", "user\t5", "quit\t100");
+        Write("ProPro/b.txt", "GET\t10", "quit\t1", "no value");
+        Write("ProPro/c.txt", "get\t10");
+        Write("ProPro/d.txt", "get\t10");
+
+        Run("F\n0\n");
+
+        Dictionary<string, double> list = Read("LIST.TXT", '\t');
+        Assert.Equal(3, list.Count);
+        Assert.Equal(Math.Exp(-2.5), list["GET"], 9);
+        Assert.Equal(Math.Exp(-0.5), list["USER"], 9);
+        // 1 is not over 1% of the largest value 100, so QUIT counts in one file only.
+        Assert.Equal(Math.Exp(-0.5), list["QUIT"], 9);
+    }
+
+    [Fact]
+    public void MenuTFIDF_PrintsShareOfLowerCaseLines()
+    {
+        Write("smtp/smtp.txt", "hello", "HELLO", "mail from", "data");
+
+        string output = Run("TFIDF\n0\n");
+
+        Assert.Contains("0.5", output);
+    }
+
+    [Fact]
+    public void Calculate_SumsProtocolWeightsAndFindsTransferredFile()
+    {
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Protocol.txt"), "Protocol.txt");
+        Write("Protocol/http.protocol", "GET 0.5", "HOST 0.25");
+        Write("Protocol/ftp.protocol", "RETR 1", "GET 0.125", "bad line");
+        ETReporterClient.WeigthEstimate estimate = new ETReporterClient.WeigthEstimate();
+        double[] weight = new double[estimate.m_ProtocolCount];
+        byte fileType = 0;
+
+        byte[] data = Encoding.ASCII.GetBytes("GET /a.zip HTTP/1.1 Host: x");
+        estimate.Calculate(ref data, ref weight, ref fileType);
+        Assert.Equal(9, weight.Length);
+        Assert.Equal("Other", estimate.m_ProtocolType[8]);
+        Assert.Equal(0.75, weight[0]);
+        Assert.Equal(0.125, weight[1]);
+        Assert.Equal(7, fileType);
+
+        data = Encoding.ASCII.GetBytes("retr x.EXE");
+        estimate.Calculate(ref data, ref weight, ref fileType);
+        Assert.Equal(0, weight[0]);
+        Assert.Equal(1, weight[1]);
+        Assert.Equal(1, fileType);
+
+        // No transfer command, or an extension that is not listed: no file type.
+        data = Encoding.ASCII.GetBytes("HOST a.zip");
+        estimate.Calculate(ref data, ref weight, ref fileType);
+        Assert.Equal(0xFF, fileType);
+        data = Encoding.ASCII.GetBytes("STOR a.xyz");
+        estimate.Calculate(ref data, ref weight, ref fileType);
+        Assert.Equal(0xFF, fileType);
+    }
+
+    [Fact]
+    public void SaveSampleExample_AppendsBytes40To89OfEachPacketFile()
+    {
+        byte[] packet = new byte[100];
+        for (int i = 0; i < packet.Length; i++)
+        {
+            packet[i] = (byte)('A' + i % 26);
+        }
+        File.WriteAllBytes("a.bin", packet);
+        packet[40] = (byte)'z';
+        File.WriteAllBytes("b.bin", packet);
+        File.WriteAllText("samples.txt", "old");
+
+        Assembly.Load("Example").EntryPoint.Invoke(null, new object[] { new string[] { "samples.txt", "a.bin", "b.bin" } });
+
+        string sample = Encoding.ASCII.GetString(packet, 41, 49);
+        Assert.Equal("old" + "O" + sample + "z" + sample, File.ReadAllText("samples.txt"));
+    }
+}
