@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using Xunit;
@@ -75,6 +76,44 @@ public class JobTests : IDisposable
         Assert.Equal(Math.Exp(-0.5), list["USER"], 9);
         // 1 is not over 1% of the largest value 100, so QUIT counts in one file only.
         Assert.Equal(Math.Exp(-0.5), list["QUIT"], 9);
+    }
+
+    [Fact]
+    public void Menu1_CountsTokensPerProtocolThenSaves()
+    {
+        Write("http/a.txt", "GET /index.html HTTP/1.1");
+        Write("http/b.txt", "Get 2024  +");
+        Write("LIST.TXT", "GET\t0.5");
+        Write("ProPro/http.txt", "get\t1");
+        Directory.CreateDirectory("Protocol");
+
+        Run("1\n0\n");
+
+        string[] lines = File.ReadAllLines("Protocol/http.txt");
+        Assert.Equal("13", lines[0]);
+        Assert.Equal(new[] { "+ 1", ". 2", "/ 2", "1 2", "2024 1", "GET 2", "HTML 1", "HTTP 1", "INDEX 1" },
+            lines.Skip(1).OrderBy(line => line, StringComparer.Ordinal));
+        Assert.True(File.Exists("Protocol/http.protocol"));
+        Assert.DoesNotContain(Directory.GetFiles("."), name => name.Contains("\\"));
+    }
+
+    [Fact]
+    public void Menu3_WritesScoredTokensOfEachCountFile()
+    {
+        Write("LIST.TXT", "GET\t0.5", "USER\t0.25");
+        // QUIT is not in LIST.TXT, so it has no score and is left out.
+        Write("ProPro/http.txt", "get\t3", "quit\t1");
+        Write("Protocol/http.txt", "100", "GET 10", "AB 40", "HOST 5");
+
+        Run("3\n0\n");
+
+        string[] lines = File.ReadAllLines("Protocol/http.protocol");
+        Assert.Equal(new[] { "GET", "HOST", "AB" }, lines.Select(line => line.Split(' ')[0]));
+        Dictionary<string, double> weight = Read("Protocol/http.protocol", ' ');
+        Assert.Equal(0.5 + Math.Sin(0.1), weight["GET"], 9);
+        Assert.Equal(Math.Sin(0.05), weight["HOST"], 9);
+        // Tokens shorter than three characters are damped 40 times.
+        Assert.Equal(Math.Sin(0.01), weight["AB"], 9);
     }
 
     [Fact]

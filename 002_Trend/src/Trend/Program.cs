@@ -560,7 +560,7 @@ namespace Trend
 
             foreach (string s in str)
             {
-                w.ParseAndSave(s, "Protocol\\\\" + s + ".txt");
+                w.ParseAndSave(s, "Protocol\\" + s + ".txt");
             }
             Save();
         }

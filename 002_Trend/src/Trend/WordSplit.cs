@@ -176,9 +176,9 @@ namespace Trend
                     Console.WriteLine("\n{0}", filename);
                     Hashtable hashtable = new Hashtable();
                     double num = 0.0;
-                    // Keeps everything from the first backslash, e.g. "Counts\HTTP.txt" gives
-                    // "\HTTP.txt", which is also reused as the ProPro file name.
-                    string key = filename.Substring(filename.IndexOf('\\'));
+                    // The bare file name, e.g. "Protocol\HTTP.txt" gives "HTTP.txt", which is also
+                    // reused as the ProPro file name.
+                    string key = Path.GetFileName(filename);
                     StreamReader reader2 = new StreamReader(@"ProPro\" + key);
                     while ((str3 = reader2.ReadLine()) != null)
                     {
@@ -224,7 +224,7 @@ namespace Trend
                         hashtable[strArray2[0]] = ((double) hashtable[strArray2[0]]) + Math.Sin((double) (double.Parse(strArray2[1]) / num / num3));
                     }
                     reader2.Close();
-                    // Drops the ".txt" suffix, so "\HTTP.txt" becomes "\HTTP".
+                    // Drops the ".txt" suffix, so "HTTP.txt" becomes "HTTP".
                     this.SortByEntropy(hashtable, 100, key.Substring(0, key.Length - 4), ref entropy);
                 }
             }
@@ -253,9 +253,9 @@ namespace Trend
             {
                 StreamWriter writer = new StreamWriter(type + ".protocol");
                 int num = list.Count - 1;
-                // The loop stops above num2, so list[0] is never written; with length 100 and more
-                // than 100 entries exactly 100 lines are produced.
-                int num2 = ((num - length) > 0) ? (num - length) : 0;
+                // The loop stops above num2, so a list of at most length entries is written whole
+                // and a longer one gives exactly length lines.
+                int num2 = ((num - length) >= 0) ? (num - length) : -1;
                 // Largest value after ascending sort; an empty list throws here and nothing is
                 // written.
                 double num3 = (double) ((KeyStruct) list[num]).Value;
@@ -299,7 +299,7 @@ namespace Trend
                 list.Sort(new KeyCompare());
                 StreamWriter writer = new StreamWriter(@"Protocol\" + type + ".protocol");
                 int num = list.Count - 1;
-                int num2 = ((num - length) > 0) ? (num - length) : 0;
+                int num2 = ((num - length) >= 0) ? (num - length) : -1;
                 double num3 = (double) ((KeyStruct) list[num]).Value;
                 while (num > num2)
                 {
