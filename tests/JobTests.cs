@@ -117,6 +117,40 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void MenuS_WritesEachKeywordPairOnce()
+    {
+        Write("ProSim/a.txt", "get host", "user pass", "single");
+        Write("ProSim/b.txt", "GET HOST", "retr ok");
+
+        Run("S\n0\n");
+
+        // A keyword taken by the file read first is not written again for the other.
+        string[] lines = File.ReadAllLines("ProSim/a.Sim").Concat(File.ReadAllLines("ProSim/b.Sim")).ToArray();
+        Assert.Equal(new[] { "GET HOST", "RETR OK", "USER PASS" }, lines.OrderBy(line => line, StringComparer.Ordinal));
+        Assert.Contains("USER PASS", File.ReadAllLines("ProSim/a.Sim"));
+    }
+
+    [Fact]
+    public void Menu2_GuessesProtocolFromWeightsAndKeywordPairs()
+    {
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Protocol.txt"), "Protocol.txt");
+        Write("Protocol/http.protocol", "HTTP 1");
+        Write("Protocol/ftp.protocol", "GET 1.5");
+        // GET followed by / gives http a bonus of 2, which outweighs ftp's GET.
+        Write("ProSim/http.Sim", "GET /");
+        Write("DataTest/t.txt", "GET /a.zip HTTP/1.1", "HOST x");
+
+        string[] lines = Run("2\nt\n0\n").Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+
+        Assert.Contains("http:3", lines);
+        Assert.Contains("ftp:1.5", lines);
+        Assert.Contains("Other:0", lines);
+        Assert.Contains("文件类型:7", lines);
+        Assert.Contains("测试数据2条", lines);
+        Assert.Contains("协议类型可能是:http", lines);
+    }
+
+    [Fact]
     public void MenuTFIDF_PrintsShareOfLowerCaseLines()
     {
         Write("smtp/smtp.txt", "hello", "HELLO", "mail from", "data");

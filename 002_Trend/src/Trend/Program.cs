@@ -387,8 +387,7 @@ namespace Trend
                 }
                 sr.Close();
 
-                // Ticks are 100 ns units, so the printed figure is not nanoseconds.
-                Console.WriteLine("用时:{0} ns", DateTime.Now.Ticks - tick);
+                Console.WriteLine("用时:{0} ns", (DateTime.Now.Ticks - tick) * 100);
                 Console.WriteLine("测试数据{0}条", count);
                 count = 0;
                 Console.WriteLine("================================");

@@ -43,9 +43,9 @@ namespace Trend
                         }
                     }
                     protocolType++;
-                    // Substring(7, Length - 14) removes the 7-character "ProSim\" prefix and the
+                    // Substring(7, Length - 11) removes the 7-character "ProSim\" prefix and the
                     // 4-character ".txt" suffix, e.g. "ProSim\HTTP.txt" becomes "HTTP".
-                    StreamWriter writer = new StreamWriter(@"ProSim\" + str.Substring(7, str.Length - 14) + ".Sim");
+                    StreamWriter writer = new StreamWriter(@"ProSim\" + str.Substring(7, str.Length - 11) + ".Sim");
                     foreach (DictionaryEntry entry in hashtable2)
                     {
                         writer.WriteLine("{0} {1}", ((string) entry.Key).ToUpper(), ((string) entry.Value).ToUpper());
