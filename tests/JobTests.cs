@@ -32,7 +32,8 @@ public class JobTests : IDisposable
         File.WriteAllLines(path, lines);
     }
 
-    static string Run(string answers)
+    // Runs Trend's entry point, or the named method of its Test class.
+    static string Run(string answers, string method = null)
     {
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
@@ -40,7 +41,8 @@ public class JobTests : IDisposable
         Console.SetOut(output);
         try
         {
-            typeof(Trend.WordSplit).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+            MethodInfo job = method == null ? typeof(Trend.WordSplit).Assembly.EntryPoint : typeof(Trend.WordSplit).Assembly.GetType("Trend.Test").GetMethod(method);
+            job.Invoke(null, method == null ? new object[] { new string[0] } : null);
         }
         finally
         {
@@ -101,9 +103,9 @@ public class JobTests : IDisposable
     public void Menu3_WritesScoredTokensOfEachCountFile()
     {
         Write("LIST.TXT", "GET\t0.5", "USER\t0.25");
-        // QUIT is not in LIST.TXT, so it has no score and is left out.
+        // QUIT is not in LIST.TXT, so it has no score and is left out, even where it is counted.
         Write("ProPro/http.txt", "get\t3", "quit\t1");
-        Write("Protocol/http.txt", "100", "GET 10", "AB 40", "HOST 5");
+        Write("Protocol/http.txt", "100", "GET 10", "AB 40", "HOST 5", "QUIT 5");
 
         Run("3\n0\n");
 
@@ -148,6 +150,20 @@ public class JobTests : IDisposable
         Assert.Contains("文件类型:7", lines);
         Assert.Contains("测试数据2条", lines);
         Assert.Contains("协议类型可能是:http", lines);
+    }
+
+    [Fact]
+    public void RanTest_CountsRightGuessesOfChosenProtocol()
+    {
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Protocol.txt"), "Protocol.txt");
+        Write("Protocol/http.protocol", "GET 1");
+        Write("Protocol/ftp.protocol", "GET 0.5");
+        Write("DataTest/http.txt", "GET /", "HOST x");
+
+        string output = Run("0\n", "RanTest");
+
+        // One run of the chosen type's file, guessed right.
+        Assert.Contains(Environment.NewLine + "1" + Environment.NewLine, output);
     }
 
     [Fact]

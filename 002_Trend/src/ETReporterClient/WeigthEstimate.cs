@@ -40,6 +40,7 @@ namespace ETReporterClient
                     m_ProtocolType[i] = sr.ReadLine();
                 }
                 m_ProtocolType[m_ProtocolType.Length - 1] = "Other";
+                sr.Close();
             }
             catch (Exception ex)
             {
@@ -113,7 +114,7 @@ namespace ETReporterClient
                         Console.WriteLine(m_ProtocolType[i]);
                         sr.Close();
                     }
-                    catch (Exception) { }
+                    catch (Exception) { sr.Close(); }
                 }
                 catch (Exception ex)
                 {
@@ -331,7 +332,7 @@ namespace ETReporterClient
 
                 // Bonus of 2 when the token right after a ProSim leading keyword is the expected
                 // one; any other token that is itself a leading keyword re-arms the check.
-                if (selectType!= -1 && nextKey.KeyWord.CompareTo(str) == 0)
+                if (selectType!= -1 && nextKey.KeyWord.ToUpper().CompareTo(str) == 0)
                 {
                     proWeight[selectType] += 2; //前预关键的权值
                     selectType = -1;

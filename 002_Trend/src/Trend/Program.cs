@@ -135,6 +135,7 @@ namespace Trend
                         if (!m_KeyWord.ContainsKey(str))
                             m_KeyWord.Add(str, 0);
                     }
+                    sr.Close();
                 }
                 catch (Exception ex)
                 {
@@ -143,7 +144,7 @@ namespace Trend
 
             }
 
-            foreach (DictionaryEntry item in m_KeyWord)
+            foreach (DictionaryEntry item in new Hashtable(m_KeyWord))
             {
                 m_KeyWord[item.Key] = count;
                 count++;
@@ -155,7 +156,7 @@ namespace Trend
             for (int i = 0; i < m_ProCount; i++)
             {
                 //去掉扩展名
-                m_ProType[i] = m_ProType[i].Substring(8, m_ProType[i].Length - 9);
+                m_ProType[i] = Path.GetFileNameWithoutExtension(m_ProType[i]);
             }
         }
 
@@ -164,11 +165,15 @@ namespace Trend
             StreamReader[] strS = new StreamReader[m_ProCount];
             for (int i = 0; i < m_ProCount; i++)
             {
-                // Each protocol name is used as a directory; if any is empty the method returns
-                // without closing earlier readers.
+                // Each protocol name is used as a directory; if any is empty the method closes
+                // the earlier readers and returns.
                 string[] files = Directory.GetFiles(m_ProType[i]);
                 if (files.Length == 0)
+                {
+                    for (int j = 0; j < i; j++)
+                        strS[j].Close();
                     return;
+                }
                 strS[i] = new StreamReader(files[0]);
             }
 
@@ -426,9 +431,7 @@ namespace Trend
                 int type = int.Parse(str);
 
                 Random rand = new Random();
-                // Expects the chosen protocol name to carry an 8-character prefix and a dot,
-                // otherwise Substring throws.
-                StreamReader sr = new StreamReader("DataTest\\" + estimate.m_ProtocolType[type].Substring(8, estimate.m_ProtocolType[type].IndexOf('.')-8) + ".txt");
+                StreamReader sr = new StreamReader("DataTest\\" + estimate.m_ProtocolType[type] + ".txt");
 
                 int count = 0;
                 double intotal = 0;
@@ -462,8 +465,7 @@ namespace Trend
                             imax = i;
                     }
 
-                    // Adds protocol 1's total only, whatever type was chosen.
-                    intotal += dBPro[1];
+                    intotal += dBPro[type];
                     ++count;
 
                     if (imax != type)
@@ -545,7 +547,7 @@ namespace Trend
                         sr.Close();
                         break;
                 }
-            } while (ans != "0");
+            } while (ans != "0" && ans != null);
         }
 
         /// <summary>

@@ -42,6 +42,7 @@ namespace Trend
                             }
                         }
                     }
+                    reader.Close();
                     protocolType++;
                     // Substring(7, Length - 11) removes the 7-character "ProSim\" prefix and the
                     // 4-character ".txt" suffix, e.g. "ProSim\HTTP.txt" becomes "HTTP".

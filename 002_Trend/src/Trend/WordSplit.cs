@@ -186,8 +186,8 @@ namespace Trend
                         if (!hashtable.ContainsKey(str3))
                         {
                             // Keywords listed in ProPro start at their LIST.TXT entropy; a keyword
-                            // absent from LIST.TXT stores null, which later fails the double cast
-                            // in SortByEntropy and is only logged.
+                            // absent from LIST.TXT stores null, which stays null when counted below
+                            // and is only logged in SortByEntropy.
                             hashtable.Add(str3, entropy[str3]);
                         }
                         else
@@ -221,7 +221,7 @@ namespace Trend
                             hashtable.Add(strArray2[0], Math.Sin((double) (double.Parse(strArray2[1]) / num / num3)));
                             continue;
                         }
-                        hashtable[strArray2[0]] = ((double) hashtable[strArray2[0]]) + Math.Sin((double) (double.Parse(strArray2[1]) / num / num3));
+                        hashtable[strArray2[0]] = ((double?) hashtable[strArray2[0]]) + Math.Sin((double) (double.Parse(strArray2[1]) / num / num3));
                     }
                     reader2.Close();
                     // Drops the ".txt" suffix, so "HTTP.txt" becomes "HTTP".
