@@ -109,7 +109,7 @@ namespace ETReporterClient
                             {
                                 continue;
                             }
-                            m_PreWord.Add(strS[0],new NextKey(strS[1],i));
+                            m_PreWord.Add(strS[0],new NextKey(strS[1].ToUpper(),i));
                         }
                         Console.WriteLine(m_ProtocolType[i]);
                         sr.Close();
@@ -332,7 +332,7 @@ namespace ETReporterClient
 
                 // Bonus of 2 when the token right after a ProSim leading keyword is the expected
                 // one; any other token that is itself a leading keyword re-arms the check.
-                if (selectType!= -1 && nextKey.KeyWord.ToUpper().CompareTo(str) == 0)
+                if (selectType!= -1 && nextKey.KeyWord.CompareTo(str) == 0)
                 {
                     proWeight[selectType] += 2; //前预关键的权值
                     selectType = -1;
