@@ -15,30 +15,30 @@ namespace Trend
         {
             try
             {
-                Hashtable hashtable = new Hashtable(StringComparer.InvariantCultureIgnoreCase);
+                Hashtable keyTable = new Hashtable(StringComparer.InvariantCultureIgnoreCase);
                 // protocolType is the file's position in the GetFiles order, so it changes if
                 // files are added or renamed.
                 int protocolType = 0;
-                foreach (string str in Directory.GetFiles("ProSim", "*.txt"))
+                foreach (string file in Directory.GetFiles("ProSim", "*.txt"))
                 {
-                    StreamReader reader = new StreamReader(str);
-                    Hashtable hashtable2 = new Hashtable(StringComparer.InvariantCultureIgnoreCase);
-                    string str2;
-                    while ((str2 = reader.ReadLine()) != null)
+                    StreamReader reader = new StreamReader(file);
+                    Hashtable fileTable = new Hashtable(StringComparer.InvariantCultureIgnoreCase);
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        string[] strArray = str2.Split(new char[] { ' ' });
+                        string[] strS = line.Split(' ');
                         // Lines with fewer than two space-separated fields are ignored; fields
                         // beyond the second are dropped.
-                        if (strArray.Length >= 2)
+                        if (strS.Length >= 2)
                         {
-                            if (hashtable.ContainsKey(strArray[0]))
+                            if (keyTable.ContainsKey(strS[0]))
                             {
-                                Console.WriteLine("{0} {1}", strArray[0], ((NextKey) hashtable[strArray[0]]).KeyWord);
+                                Console.WriteLine("{0} {1}", strS[0], ((NextKey) keyTable[strS[0]]).KeyWord);
                             }
                             else
                             {
-                                hashtable.Add(strArray[0], new NextKey(strArray[1], protocolType));
-                                hashtable2.Add(strArray[0], strArray[1]);
+                                keyTable.Add(strS[0], new NextKey(strS[1], protocolType));
+                                fileTable.Add(strS[0], strS[1]);
                             }
                         }
                     }
@@ -46,8 +46,8 @@ namespace Trend
                     protocolType++;
                     // Substring(7, Length - 11) removes the 7-character "ProSim\" prefix and the
                     // 4-character ".txt" suffix, e.g. "ProSim\HTTP.txt" becomes "HTTP".
-                    StreamWriter writer = new StreamWriter(@"ProSim\" + str.Substring(7, str.Length - 11) + ".Sim");
-                    foreach (DictionaryEntry entry in hashtable2)
+                    StreamWriter writer = new StreamWriter(@"ProSim\" + file.Substring(7, file.Length - 11) + ".Sim");
+                    foreach (DictionaryEntry entry in fileTable)
                     {
                         writer.WriteLine("{0} {1}", ((string) entry.Key).ToUpper(), ((string) entry.Value).ToUpper());
                     }
@@ -71,26 +71,26 @@ namespace Trend
         {
             try
             {
-                Hashtable hashtable = new Hashtable();
-                int num = 0;
-                foreach (string str in Directory.GetFiles(path))
+                Hashtable counts = new Hashtable();
+                int total = 0;
+                foreach (string file in Directory.GetFiles(path))
                 {
-                    string str2;
-                    StreamReader reader = new StreamReader(str);
-                    if ((str2 = reader.ReadLine()) != null)
+                    string line;
+                    StreamReader reader = new StreamReader(file);
+                    if ((line = reader.ReadLine()) != null)
                     {
-                        num += int.Parse(str2);
+                        total += int.Parse(line);
                     }
-                    while ((str2 = reader.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        string[] strArray = str2.Split(new char[] { ' ' });
-                        if (hashtable.ContainsKey(strArray[0]))
+                        string[] strS = line.Split(' ');
+                        if (counts.ContainsKey(strS[0]))
                         {
-                            hashtable[strArray[0]] = ((int) hashtable[strArray[0]]) + int.Parse(strArray[1]);
+                            counts[strS[0]] = ((int) counts[strS[0]]) + int.Parse(strS[1]);
                         }
                         else
                         {
-                            hashtable.Add(strArray[0], int.Parse(strArray[1]));
+                            counts.Add(strS[0], int.Parse(strS[1]));
                         }
                     }
                     reader.Close();
@@ -98,8 +98,8 @@ namespace Trend
                 // path is expected to end with a separator, which is stripped to name the output,
                 // e.g. "HTTP\" gives Protocol\HTTP.txt.
                 StreamWriter writer = new StreamWriter("Protocol\\" + path.Substring(0, path.Length - 1) + ".txt");
-                writer.WriteLine(num);
-                foreach (DictionaryEntry entry in hashtable)
+                writer.WriteLine(total);
+                foreach (DictionaryEntry entry in counts)
                 {
                     writer.WriteLine("{0} {1}", entry.Key, entry.Value);
                 }
