@@ -162,11 +162,11 @@ namespace Trend
             {
                 Hashtable entropy = new Hashtable();
                 StreamReader reader = new StreamReader("LIST.TXT");
-                string str3;
-                while ((str3 = reader.ReadLine()) != null)
+                string line;
+                while ((line = reader.ReadLine()) != null)
                 {
-                    string[] strArray = str3.Split(new char[] { '\t' });
-                    entropy.Add(strArray[0], double.Parse(strArray[1]));
+                    string[] strS = line.Split('\t');
+                    entropy.Add(strS[0], double.Parse(strS[1]));
                 }
                 reader.Close();
                 string[] files = Directory.GetFiles(path, "*.txt");
@@ -175,55 +175,55 @@ namespace Trend
                     string filename = files[j];
                     Console.WriteLine("\n{0}", filename);
                     Hashtable hashtable = new Hashtable();
-                    double num = 0.0;
+                    double total = 0.0;
                     // The bare file name, e.g. "Protocol\HTTP.txt" gives "HTTP.txt", which is also
                     // reused as the ProPro file name.
                     string key = Path.GetFileName(filename);
-                    StreamReader reader2 = new StreamReader(@"ProPro\" + key);
-                    while ((str3 = reader2.ReadLine()) != null)
+                    reader = new StreamReader(@"ProPro\" + key);
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        str3 = str3.Split(new char[] { '\t' })[0].ToUpper();
-                        if (!hashtable.ContainsKey(str3))
+                        line = line.Split('\t')[0].ToUpper();
+                        if (!hashtable.ContainsKey(line))
                         {
                             // Keywords listed in ProPro start at their LIST.TXT entropy; a keyword
                             // absent from LIST.TXT stores null, which stays null when counted below
                             // and is only logged in SortByEntropy.
-                            hashtable.Add(str3, entropy[str3]);
+                            hashtable.Add(line, entropy[line]);
                         }
                         else
                         {
-                            Console.WriteLine(str3);
+                            Console.WriteLine(line);
                         }
                     }
-                    reader2.Close();
-                    reader2 = new StreamReader(filename);
-                    if ((str3 = reader2.ReadLine()) != null)
+                    reader.Close();
+                    reader = new StreamReader(filename);
+                    if ((line = reader.ReadLine()) != null)
                     {
-                        // num is the total token count from the file header; each frequency below
+                        // total is the token count from the file header; each frequency below
                         // is divided by it.
-                        num = int.Parse(str3);
+                        total = int.Parse(line);
                     }
-                    while ((str3 = reader2.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        string[] strArray2 = str3.Split(new char[] { ' ' });
-                        double num3 = 1.0;
-                        if (strArray2[0].Length < 3)
+                        string[] strS = line.Split(' ');
+                        double damping = 1.0;
+                        if (strS[0].Length < 3)
                         {
                             // Tokens shorter than three characters are damped 40x, since short
                             // tokens such as single symbols are very common.
-                            num3 = 40.0;
+                            damping = 40.0;
                         }
-                        if (!hashtable.ContainsKey(strArray2[0]))
+                        if (!hashtable.ContainsKey(strS[0]))
                         {
                             // Score is sin(count/total/weight); e.g. 50 of 1000 tokens gives
                             // sin(0.05) ≈ 0.05, so for small ratios it stays close to the relative
                             // frequency.
-                            hashtable.Add(strArray2[0], Math.Sin((double) (double.Parse(strArray2[1]) / num / num3)));
+                            hashtable.Add(strS[0], Math.Sin(double.Parse(strS[1]) / total / damping));
                             continue;
                         }
-                        hashtable[strArray2[0]] = ((double?) hashtable[strArray2[0]]) + Math.Sin((double) (double.Parse(strArray2[1]) / num / num3));
+                        hashtable[strS[0]] = ((double?) hashtable[strS[0]]) + Math.Sin(double.Parse(strS[1]) / total / damping);
                     }
-                    reader2.Close();
+                    reader.Close();
                     // Drops the ".txt" suffix, so "HTTP.txt" becomes "HTTP".
                     this.SortByEntropy(hashtable, 100, key.Substring(0, key.Length - 4), ref entropy);
                 }
@@ -252,17 +252,17 @@ namespace Trend
             try
             {
                 StreamWriter writer = new StreamWriter(type + ".protocol");
-                int num = list.Count - 1;
-                // The loop stops above num2, so a list of at most length entries is written whole
+                int index = list.Count - 1;
+                // The loop stops above end, so a list of at most length entries is written whole
                 // and a longer one gives exactly length lines.
-                int num2 = ((num - length) >= 0) ? (num - length) : -1;
+                int end = ((index - length) >= 0) ? (index - length) : -1;
                 // Largest value after ascending sort; an empty list throws here and nothing is
                 // written.
-                double num3 = (double) ((KeyStruct) list[num]).Value;
-                while (num > num2)
+                double max = ((KeyStruct) list[index]).Value;
+                while (index > end)
                 {
-                    writer.WriteLine("{0} {1}", ((KeyStruct) list[num]).KeyName, (double) ((((double) ((KeyStruct) list[num]).Value) / num3) * Math.Exp(-((double) entropy[((KeyStruct) list[num]).KeyName]))));
-                    num--;
+                    writer.WriteLine("{0} {1}", ((KeyStruct) list[index]).KeyName, ((KeyStruct) list[index]).Value / max * Math.Exp(-((double) entropy[((KeyStruct) list[index]).KeyName])));
+                    index--;
                 }
                 writer.Close();
             }
@@ -285,11 +285,11 @@ namespace Trend
                 {
                     try
                     {
-                        KeyStruct struct2 = new KeyStruct {
+                        KeyStruct item = new KeyStruct {
                             KeyName = (string) entry.Key,
                             Value = (double) entry.Value
                         };
-                        list.Add(struct2);
+                        list.Add(item);
                     }
                     catch (Exception)
                     {
@@ -298,13 +298,13 @@ namespace Trend
                 }
                 list.Sort(new KeyCompare());
                 StreamWriter writer = new StreamWriter(@"Protocol\" + type + ".protocol");
-                int num = list.Count - 1;
-                int num2 = ((num - length) >= 0) ? (num - length) : -1;
-                double num3 = (double) ((KeyStruct) list[num]).Value;
-                while (num > num2)
+                int index = list.Count - 1;
+                int end = ((index - length) >= 0) ? (index - length) : -1;
+                double max = ((KeyStruct) list[index]).Value;
+                while (index > end)
                 {
-                    writer.WriteLine("{0} {1}", ((KeyStruct) list[num]).KeyName, (double) ((KeyStruct) list[num]).Value);
-                    num--;
+                    writer.WriteLine("{0} {1}", ((KeyStruct) list[index]).KeyName, ((KeyStruct) list[index]).Value);
+                    index--;
                 }
                 writer.Close();
             }
