@@ -22,7 +22,7 @@ namespace Trend
                     for (int index = 0; index < line.Length; index++)
                     {
                         string str = "";
-                        if ((('a' <= line[index]) && ('z' >= line[index])) || (('A' <= line[index]) && ('Z' >= line[index])))
+                        if (('a' <= line[index] && 'z' >= line[index]) || ('A' <= line[index] && 'Z' >= line[index]))
                         {
                             str = str + line[index];
                             // Letter run: consume consecutive ASCII letters; the token is
@@ -30,7 +30,7 @@ namespace Trend
                             index++;
                             while (index < line.Length)
                             {
-                                if ((('a' > line[index]) || ('z' < line[index])) && (('A' > line[index]) || ('Z' < line[index])))
+                                if (('a' > line[index] || 'z' < line[index]) && ('A' > line[index] || 'Z' < line[index]))
                                 {
                                     // Step back one so the outer loop's index++ lands on the first
                                     // non-letter character instead of skipping it.
@@ -42,7 +42,7 @@ namespace Trend
                             }
                             str = str.ToUpper();
                         }
-                        else if (('0' <= line[index]) && ('9' >= line[index]))
+                        else if ('0' <= line[index] && '9' >= line[index])
                         {
                             str = str + line[index];
                             // Digit run: consecutive digits form one token, so "2024" counts once,
@@ -50,7 +50,7 @@ namespace Trend
                             index++;
                             while (index < line.Length)
                             {
-                                if (('0' > line[index]) || ('9' < line[index]))
+                                if ('0' > line[index] || '9' < line[index])
                                 {
                                     index--;
                                     break;
@@ -59,21 +59,21 @@ namespace Trend
                                 index++;
                             }
                         }
-                        else if ((((line[index] == '/') || (line[index] == '*')) || (line[index] == '@')) || (line[index] == '+'))
+                        else if (line[index] == '/' || line[index] == '*' || line[index] == '@' || line[index] == '+')
                         {
                             // These symbols are single-character tokens; a run such as "//" yields
                             // two separate counts.
                             str = str + line[index];
                         }
-                        else if ((line[index] == '.') || (line[index] == ':'))
+                        else if (line[index] == '.' || line[index] == ':')
                         {
                             str = str + line[index];
                         }
-                        else if ((index == 0) && (line[index] == '\x0002'))
+                        else if (index == 0 && line[index] == '\x0002')
                         {
                             str = str + line[index];
                             index++;
-                            if ((index >= line.Length) || (line[index] != '\x0004'))
+                            if (index >= line.Length || line[index] != '\x0004')
                             {
                                 // Partial marker: step back so the outer loop resumes on the
                                 // mismatching character, and skip counting the partial token.
@@ -82,14 +82,14 @@ namespace Trend
                             }
                             str = str + line[index];
                             index++;
-                            if ((index >= line.Length) || (line[index] != '\x0005'))
+                            if (index >= line.Length || line[index] != '\x0005')
                             {
                                 index--;
                                 continue;
                             }
                             str = str + line[index];
                             index++;
-                            if ((index >= line.Length) || (line[index] != '?'))
+                            if (index >= line.Length || line[index] != '?')
                             {
                                 index--;
                                 continue;
