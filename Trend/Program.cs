@@ -457,7 +457,6 @@ namespace Trend
                     }
 
 
-                    double max = dBPro[0];
                     int imax = 0;
                     for (int i = 0; i < protocolCount; i++)
                     {
